@@ -1,0 +1,7 @@
+namespace Zalrotor.Core.Definitions
+{
+    public enum TransactionResults
+    {
+        Success
+    }
+}
