@@ -4,7 +4,6 @@ using Zalrotor.Core.Extensions.Ticketpark;
 using Zalrotor.Core.Helpers;
 using Zalrotor.Core.Services;
 using Zalrotor.Core.Transactions;
-using Zalrotor.Pos.Allocators;
 using Zalrotor.Pos.Commands;
 using Zalrotor.Pos.ViewModel;
 using Newtonsoft.Json;
