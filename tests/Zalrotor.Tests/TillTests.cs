@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Ticketpark.StandIn;
 using Xunit;
 using Zalrotor.Core.Definitions;
 using Zalrotor.Core.Extensions.Ticketpark;
 using Zalrotor.Core.Helpers;
+using Zalrotor.Core.Services;
 using Zalrotor.Pos;
 using Zalrotor.Pos.Extension.Ticketpark;
 using Zalrotor.Pos.ViewModel;
@@ -27,6 +29,7 @@ namespace Zalrotor.Tests
         private readonly List<string> _messages = new List<string>();
         private readonly Queue<DateTime> _days = new Queue<DateTime>();
         private List<GenericDisplayable> _tiles;
+        private bool _answer = true;
 
         public TillTests()
         {
@@ -36,7 +39,7 @@ namespace Zalrotor.Tests
             MessageBoxViewModel.ShowDialog = x =>
             {
                 _messages.Add(x.Message);
-                return true;
+                return _answer;
             };
             DateInputViewModel.ShowDialog = x => _days.Dequeue();
         }
@@ -98,7 +101,7 @@ namespace Zalrotor.Tests
             Assert.Equal("New Year Concert", show.name);
             Assert.StartsWith("No events found between", Assert.Single(_messages));
 
-            MessageBoxViewModel.ShowDialog = x => false;
+            _answer = false;
             _days.Enqueue(DateTime.Today.AddDays(5));
             Assert.Null(await _command.GetShow());
         }
@@ -128,6 +131,78 @@ namespace Zalrotor.Tests
             Assert.Equal(4, Assert.Single(_standIn.Bookings).Value.Tickets.Count);
             Assert.Equal(booking, _standIn.Bookings.Keys.Single());
             Assert.Equal(4, lines.Count);
+        }
+
+        /// <summary>
+        /// Waits, at most ten seconds, for the command's fire-and-forget handlers.
+        /// </summary>
+        private static void WaitFor(Func<bool> condition)
+        {
+            Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10)));
+        }
+
+        private TicketparkStandIn.Booking PaySale()
+        {
+            _viewModel.Pay();
+            var booking = _standIn.Bookings[_viewModel.PosTransaction.ExtJson.FromJson<string>("ticketpark_booking")];
+            WaitFor(() => booking.Paid);
+            return booking;
+        }
+
+        [Fact]
+        public async Task ConfirmingOnPay()
+        {
+            await Reserve("S2", 2, 1);
+
+            var booking = PaySale();
+
+            Assert.Equal(110, booking.AmountPaid);
+            using (var service = new TransactionService())
+            {
+                var stored = await service.GetById(_viewModel.PosTransaction.Id);
+                Assert.Equal(3, stored.TransactionArticles.Count);
+                Assert.NotNull(stored.ExtJson.FromJson<string>("ticketpark_booking"));
+            }
+        }
+
+        [Fact]
+        public async Task CancellingOnAnnulation()
+        {
+            await Reserve("S2", 2, 1);
+            PaySale();
+            var paidId = _viewModel.PosTransaction.Id;
+
+            _viewModel.Annul();
+
+            Assert.Equal(paidId, _viewModel.PosTransaction.AnnulationTransactionId);
+            Assert.Equal(-110, _viewModel.PosTransaction.TransactionArticles.Sum(x => x.Price));
+            WaitFor(() => _standIn.Available(_standIn.Shows[1]) == 30);
+        }
+
+        [Fact]
+        public async Task FreeingASingleTicket()
+        {
+            await Reserve("S2", 2, 1);
+            var lines = _viewModel.PosTransaction.TransactionArticles;
+            var line = lines[2];
+
+            // No keeps the line and its ticket.
+            _answer = false;
+            _viewModel.Remove(line);
+            Assert.Equal(3, lines.Count);
+            Assert.Equal(27, _standIn.Available(_standIn.Shows[1]));
+
+            _answer = true;
+            _viewModel.Remove(line);
+            Assert.Equal(2, lines.Count);
+            var ticket = _standIn.Bookings.Values.Single().Tickets.Single(x => x.Pid == line.GetTicketReservation().pid);
+            Assert.True(ticket.Cancelled);
+            Assert.Equal(28, _standIn.Available(_standIn.Shows[1]));
+
+            // Without the command nothing handles the removal: the line leaves.
+            _command.Dispose();
+            _viewModel.Remove(lines[0]);
+            Assert.Single(lines);
         }
     }
 }

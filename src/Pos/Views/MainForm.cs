@@ -25,6 +25,16 @@ namespace Zalrotor.Pos.Views
             Text = "Zalrotor";
             Size = new Size(640, 480);
             AddButton("Ticketpark", () => ticketpark.Execute(null));
+            AddButton("Pay", viewModel.Pay);
+            AddButton("Annul", viewModel.Annul);
+            AddButton("Remove", () =>
+            {
+                if (_lines.SelectedIndex >= 0)
+                {
+                    viewModel.Remove(viewModel.PosTransaction.TransactionArticles[_lines.SelectedIndex]);
+                }
+            });
+            AddButton("New sale", viewModel.NewSale);
             Controls.AddRange(new Control[] { _lines, _total, _status, _buttons });
             viewModel.Changed += () =>
             {
@@ -45,10 +55,12 @@ namespace Zalrotor.Pos.Views
 
         private void ShowTransaction()
         {
-            var lines = _viewModel.PosTransaction.TransactionArticles;
+            var transaction = _viewModel.PosTransaction;
+            var lines = transaction.TransactionArticles;
             _lines.Items.Clear();
             _lines.Items.AddRange(lines.Select(x => (object)$"{x.Title}    {x.Price:0.00}").ToArray());
-            _total.Text = $"Total CHF {lines.Sum(x => x.Price):0.00}";
+            var state = transaction.Id == 0 ? "Total" : transaction.AnnulationTransactionId.HasValue ? $"Annulled sale {transaction.AnnulationTransactionId}:" : $"Paid sale {transaction.Id}:";
+            _total.Text = $"{state} CHF {lines.Sum(x => x.Price):0.00}";
             _status.Text = string.IsNullOrEmpty(_viewModel.BusyMessage) ? _viewModel.Message : _viewModel.BusyMessage;
         }
     }
