@@ -64,10 +64,10 @@ namespace Zalrotor.Tests
 
             // A lapsed token is refreshed once and the call repeated.
             _standIn.Dispose();
-            _standIn = StandIns.Start(TimeSpan.FromSeconds(1), out _url);
+            _standIn = StandIns.Start(TimeSpan.FromSeconds(2), out _url);
             var client = Client();
             Assert.Equal(3, (await client.GetShowItems("S1")).Count());
-            await Task.Delay(TimeSpan.FromSeconds(1.5));
+            await Task.Delay(TimeSpan.FromSeconds(2.5));
             Assert.Equal(3, (await client.GetShowItems("S1")).Count());
             Assert.Equal(2, _standIn.TokensIssued);
         }
