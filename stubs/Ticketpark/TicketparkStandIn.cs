@@ -151,7 +151,8 @@ namespace Ticketpark.StandIn
                     var show = Shows.FirstOrDefault(s => s.Pid == m.Groups[4].Value);
                     if (show != null)
                     {
-                        answer = new { products = show.Products.Select(p => new { product_id = p["product_id"], available = Available(show) }) };
+                        int available = Available(show);
+                        answer = new { products = show.Products.Select(p => new { product_id = p["product_id"], available }) };
                     }
                     else status = 404;
                 }
