@@ -143,8 +143,8 @@ namespace Zalrotor.Tests
 
         private TicketparkStandIn.Booking PaySale()
         {
-            _viewModel.Pay();
             var booking = _standIn.Bookings[_viewModel.PosTransaction.ExtJson.FromJson<string>("ticketpark_booking")];
+            _viewModel.Pay();
             WaitFor(() => booking.Paid);
             return booking;
         }
@@ -153,13 +153,16 @@ namespace Zalrotor.Tests
         public async Task ConfirmingOnPay()
         {
             await Reserve("S2", 2, 1);
+            var sale = _viewModel.PosTransaction;
+            // The cashier starts the next sale before the confirmation runs.
+            _viewModel.OnAfterTransactionExecuted += (x, result) => _viewModel.NewSale();
 
             var booking = PaySale();
 
             Assert.Equal(110, booking.AmountPaid);
             using (var service = new TransactionService())
             {
-                var stored = await service.GetById(_viewModel.PosTransaction.Id);
+                var stored = await service.GetById(sale.Id);
                 Assert.Equal(3, stored.TransactionArticles.Count);
                 Assert.NotNull(stored.ExtJson.FromJson<string>("ticketpark_booking"));
             }
@@ -171,11 +174,14 @@ namespace Zalrotor.Tests
             await Reserve("S2", 2, 1);
             PaySale();
             var paidId = _viewModel.PosTransaction.Id;
+            // The cashier starts the next sale before the cancellation runs.
+            Core.Transactions.PosTransaction annulation = null;
+            _viewModel.OnAfterTransactionExecuted += (x, result) => { annulation = x; _viewModel.NewSale(); };
 
             _viewModel.Annul();
 
-            Assert.Equal(paidId, _viewModel.PosTransaction.AnnulationTransactionId);
-            Assert.Equal(-110, _viewModel.PosTransaction.TransactionArticles.Sum(x => x.Price));
+            Assert.Equal(paidId, annulation.AnnulationTransactionId);
+            Assert.Equal(-110, annulation.TransactionArticles.Sum(x => x.Price));
             WaitFor(() => _standIn.Available(_standIn.Shows[1]) == 30);
         }
 

@@ -119,7 +119,7 @@ namespace Zalrotor.Pos.Extension.Ticketpark
         {
             try
             {
-                if (PosTransaction.AnnulationTransactionId.HasValue)
+                if (transaction.AnnulationTransactionId.HasValue)
                 {
                     using (TransactionService ts = new TransactionService())
                     {
@@ -142,7 +142,7 @@ namespace Zalrotor.Pos.Extension.Ticketpark
         }
 
         /// <summary>
-        /// Confirms a ticket reservation if the current transaction is a sale with tickets.
+        /// Confirms a ticket reservation if the transaction is a sale with tickets.
         /// </summary>
         /// <param name="transaction">
         /// The transaction to confirm.
@@ -151,16 +151,17 @@ namespace Zalrotor.Pos.Extension.Ticketpark
         {
             try
             {
-                if (this.PosTransaction != null
-                    && !string.IsNullOrEmpty(CurrentBooking))
+                string booking = JsonExtHelper.FromJson<string>(transaction?.ExtJson, TICKETPARK_BOOKING);
+                if (transaction != null
+                    && !string.IsNullOrEmpty(booking))
                 {
-                    decimal ticketsTotal = this.PosTransaction.TransactionArticles
+                    decimal ticketsTotal = transaction.TransactionArticles
                         .Where(a => a.ExtJson != null && a.ExtJson.Contains("TPTicketResponse")).Sum(x => x.Price);
 
                     TPBookingConfirmation confirmation = new TPBookingConfirmation
                     {
                         amount_paid = Convert.ToDouble(ticketsTotal),                       
-                        booking = CurrentBooking,
+                        booking = booking,
                     };
 
                     bool success = await _client.ConfirmReservation(confirmation);
@@ -170,7 +171,7 @@ namespace Zalrotor.Pos.Extension.Ticketpark
                         using (TransactionService ts = new TransactionService())
                         {
                             string json = transaction.ExtJson ?? string.Empty;
-                            json = JsonExtHelper.UpdateJson(json, TICKETPARK_BOOKING, CurrentBooking);
+                            json = JsonExtHelper.UpdateJson(json, TICKETPARK_BOOKING, booking);
                             ts.SetTransactionExtJson(transaction.Id, json);
                         }
                     }
