@@ -141,8 +141,8 @@ namespace Ticketpark.StandIn
                     var confirmation = JObject.Parse(body);
                     if (Bookings.TryGetValue((string)confirmation["booking"] ?? "", out var booking))
                     {
-                        booking.Paid = true;
                         booking.AmountPaid = (double)confirmation["amount_paid"];
+                        booking.Paid = true;
                     }
                     else status = 404;
                 }
