@@ -339,7 +339,7 @@ namespace Zalrotor.Pos.Extension.Ticketpark
                         List<MultiselectItem> multiselectItems = new List<MultiselectItem>();
                         foreach (var availableTicket in availableTickets)
                         {
-                            var article = articleService.GetByArticleNumber("TP_" + availableTicket.product_id);
+                            var article = articleService.GetByArticleNumber(TicketparkExtensionSettings.TICKETPARK_ARTICLE_PREFIX + availableTicket.product_id);
 
                             if (article.Result == null) //Hotfix: If a ticket with a price is inserted at the end, it does not exist in the merchandise group and therefore must be checked.
                             {
