@@ -104,7 +104,7 @@ namespace Zalrotor.Core.Extensions.Ticketpark
             }
             catch (Exception ex)
             {
-                _log.LogError("GetShows", ex);
+                _log.LogError("GetShowItems", ex);
                 return new List<TPShowItem>();
             }
         }
@@ -117,7 +117,7 @@ namespace Zalrotor.Core.Extensions.Ticketpark
             }
             catch (Exception ex)
             {
-                _log.LogError("GetShows", ex);
+                _log.LogError("Reserve", ex);
                 // Null means the reservation failed or was refused; the cause is only logged.
                 return null;
             }
@@ -131,7 +131,7 @@ namespace Zalrotor.Core.Extensions.Ticketpark
             }
             catch (Exception ex)
             {
-                _log.LogError("GetShows", ex);
+                _log.LogError("ConfirmReservation", ex);
                 return false;
             }
         }
@@ -144,7 +144,7 @@ namespace Zalrotor.Core.Extensions.Ticketpark
                 return await this.Delete($"/bookings/{booking}");
             }catch(Exception ex)
             {
-                _log.LogError("GetShows", ex);
+                _log.LogError("CancelReservation", ex);
                 return false;
             }
         }
@@ -157,7 +157,7 @@ namespace Zalrotor.Core.Extensions.Ticketpark
             }
             catch (Exception ex)
             {
-                _log.LogError("GetShows", ex);
+                _log.LogError("CancelTicket", ex);
                 return false;
             }
         }
