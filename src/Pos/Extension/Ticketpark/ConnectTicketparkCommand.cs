@@ -301,7 +301,7 @@ namespace Zalrotor.Pos.Extension.Ticketpark
         /// <returns>
         /// Mapped object for display.
         /// </returns>
-        private GenericDisplayable MapShowToDisplayable(Core.Extensions.Ticketpark.TPShow show)
+        private GenericDisplayable MapShowToDisplayable(TPShow show)
         {
             var day = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetDayName(show.start.Date.DayOfWeek); // localized day of week
             return new GenericDisplayable
@@ -370,13 +370,11 @@ namespace Zalrotor.Pos.Extension.Ticketpark
                                 
                                 // Add price infos from json
                                 var ticketparkData = JsonExtHelper.FromJson<TPPrice>(article.ExtJson, "ticketpark_data");
-                                string sector = ticketparkData.sector;
-                                string price = ticketparkData.price;
 
                                 reservationRequest.tickets.Add(new TPTicket
                                 {
-                                    sector = sector,
-                                    price = price,
+                                    sector = ticketparkData.sector,
+                                    price = ticketparkData.price,
                                     quantity = requestedTicket.SelectedQuantity,
                                     show = show.ticketpark_data.pid
                                 });
